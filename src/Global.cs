@@ -3,6 +3,8 @@ using System;
 using System.IO;
 using System.Text.Json;
 
+[assembly: log4net.Config.XmlConfigurator(ConfigFile = "log4net.config")]
+
 namespace fenteTo
 {
     public class Global
@@ -38,6 +40,7 @@ namespace fenteTo
 
         internal static void Initialize()
         {
+            Log = LogManager.GetLogger(typeof(Program));
             System.Console.WriteLine("Initialize account");
             account = new ClsAccount();
             System.Console.WriteLine("Initialize agent");
