@@ -31,10 +31,22 @@ namespace fenteTo.Tests
 
         public string Output { get { lock (output) return output.ToString(); } }
 
+        // A process that is still running after 30 s is killed, so a broken job fails the test
+        // instead of hanging it.
         public void WaitFor(string text)
         {
             for (var end = DateTime.Now.AddSeconds(30); Output.Contains(text) == false; Thread.Sleep(100))
-                Assert.True(DateTime.Now < end, $"No \"{text}\" in:\n{Output}");
+            {
+                if (DateTime.Now < end) continue;
+                Process.Kill();
+                Assert.Fail($"No \"{text}\" in:\n{Output}");
+            }
+        }
+
+        public void Exit()
+        {
+            if (Process.WaitForExit(30000) == false) Process.Kill();
+            Process.WaitForExit();
         }
     }
 
@@ -96,7 +108,7 @@ namespace fenteTo.Tests
             packer.WaitFor("Receive hello packer");
 
             kill(packer.Process.Id, 2);
-            packer.Process.WaitForExit();
+            packer.Exit();
             Assert.Contains("Logout", packer.Output);
             Assert.Contains("Stop Packer.", packer.Output);
             var stops = api.Pull(serverQ, 10).ReceivedMessages.Select(m => JObject.Parse(m.Message.Data.ToStringUtf8())).ToList();
@@ -112,11 +124,11 @@ namespace fenteTo.Tests
         public void StartEndsOnARefusedLoginOrAnUnknownCoin()
         {
             var refused = StartPacker("demo-secret", "wrong-secret");
-            refused.Process.WaitForExit();
+            refused.Exit();
             Assert.Contains("Exception: Login failed", refused.Output);
 
             var unknown = StartPacker("\"BTC\"", "\"XYZ\"");
-            unknown.Process.WaitForExit();
+            unknown.Exit();
             Assert.Contains("Unknown token XYZ", unknown.Output);
             Assert.NotEqual(0, unknown.Process.ExitCode);
         }
