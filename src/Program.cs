@@ -65,9 +65,9 @@ namespace fenteTo
             Task.WaitAll(t1);
 
             Global.AddInfo("Stop Packer.");
-            // Not awaited; the one-second delay lets pending log and console output finish before
-            // Environment.Exit.
-            var t2 = DelayExit(code); // keep alive to process
+            // Waited on, so the caller does not go on; the one-second delay lets pending log and
+            // console output finish before Environment.Exit.
+            DelayExit(code).Wait();
         }
 
         public static async Task DelayExit(int code)

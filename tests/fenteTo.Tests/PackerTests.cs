@@ -130,6 +130,7 @@ namespace fenteTo.Tests
             var unknown = StartPacker("\"BTC\"", "\"XYZ\"");
             unknown.Exit();
             Assert.Contains("Unknown token XYZ", unknown.Output);
+            Assert.DoesNotContain("Login", unknown.Output);
             Assert.NotEqual(0, unknown.Process.ExitCode);
         }
     }
