@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace fenteTo
@@ -23,7 +22,6 @@ namespace fenteTo
 
             Global.AddInfo("Restart time is reached.");
             Program.ProgramExit(0);
-            await Task.Delay(Timeout.Infinite);
         }
     }
 }
