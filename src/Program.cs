@@ -9,14 +9,14 @@ namespace fenteTo
         static void Usage() {
             Console.WriteLine("Usage:");
             Console.WriteLine("  " + Global.ExeName + ".exe packerId serverId");
-            System.Environment.Exit(-1);
+            Environment.Exit(-1);
         }
 
         public static async Task Main(string[] args)
         {
             try
             {
-                Console.CancelKeyPress += new ConsoleCancelEventHandler(Console_CancelKeyPress);
+                Console.CancelKeyPress += Console_CancelKeyPress;
                 // Usage exits at once, so nothing after it runs with the wrong argument count.
                 if (args.Length != 2) Usage();
 
@@ -61,8 +61,7 @@ namespace fenteTo
             // Blocks until logout and every stop notice are done, so they are sent before the
             // process ends.
             Global.agent.DoLogout().Wait();
-            var t1 = Global.workGroup.Select(stg => Global.monitor.SendStatus(stg, "notify", "stop")).ToArray();
-            Task.WaitAll(t1);
+            Task.WaitAll(Global.workGroup.Select(stg => Global.monitor.SendStatus(stg, "notify", "stop")).ToArray());
 
             Global.AddInfo("Stop Packer.");
             // Waited on, so the caller does not go on; the one-second delay lets pending log and
