@@ -9,10 +9,7 @@ namespace fenteTo
 {
     public class Global
     {
-        /// <summary>
-        /// Checked by code outside these files; the comment gives its purpose.
-        /// </summary>
-        public const bool KEEP_CHANNEL = false; // keep alive when channl closed
+        public const bool KEEP_CHANNEL = false; // keep alive when channel closed
         
         public const string agentId = "srUqzcKq";
         public const string topicServer = "serverQ";
@@ -41,23 +38,23 @@ namespace fenteTo
         internal static void Initialize()
         {
             Log = LogManager.GetLogger(typeof(Program));
-            System.Console.WriteLine("Initialize account");
+            Console.WriteLine("Initialize account");
             account = new ClsAccount();
-            System.Console.WriteLine("Initialize agent");
+            Console.WriteLine("Initialize agent");
             agent = new ClsAgent();
-            System.Console.WriteLine("Initialize auth");
+            Console.WriteLine("Initialize auth");
             auth = new ClsAuth();
-            System.Console.WriteLine("Initialize channel");
+            Console.WriteLine("Initialize channel");
             channel = new ClsChannel();
-            System.Console.WriteLine("Initialize firestore");
+            Console.WriteLine("Initialize firestore");
             firestore = new ClsFirestore();
-            System.Console.WriteLine("Initialize monitor");
+            Console.WriteLine("Initialize monitor");
             monitor = new ClsMonitor();
-            System.Console.WriteLine("Initialize setting");
+            Console.WriteLine("Initialize setting");
             setting = new ClsSetting();
-            System.Console.WriteLine("Initialize workGroup");
+            Console.WriteLine("Initialize workGroup");
             workGroup = new StgGroup();
-            System.Console.WriteLine("Initialize done");
+            Console.WriteLine("Initialize done");
         }
 
         public static string projectId = "galroza-server";
@@ -135,7 +132,7 @@ namespace fenteTo
         public static void Error(string fmt, params object[] args)
         {
             var msg = string.Format(fmt, args);
-            Console.WriteLine($"Error: " + msg);    
+            Console.WriteLine("Error: " + msg);
             if (Log != null)
                 Log.Info(msg);
 
