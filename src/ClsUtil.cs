@@ -1,12 +1,8 @@
 using Google.Cloud.Firestore;
-using log4net;
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Threading.Tasks;
 
 namespace fenteTo
@@ -88,8 +84,7 @@ namespace fenteTo
         internal static DateTime TimestampToDateTime(long timestamp)
         {
             // The result has Kind Unspecified but holds UTC time, e.g. 0 gives 1970-01-01 00:00.
-            var dtDateTime = DateTimeOffset.FromUnixTimeMilliseconds(timestamp).DateTime;
-            return dtDateTime;
+            return DateTimeOffset.FromUnixTimeMilliseconds(timestamp).DateTime;
         }
         internal static long DateTimeToTimestamp(DateTime dt)
         {
@@ -116,9 +111,7 @@ namespace fenteTo
             decimal value = ClsUtil.PctOrPt(price, ratio_or_point);
             // Rounds to whole units; Math.Round on decimal uses banker's rounding, so 2.5 becomes
             // 2.
-            decimal rm = Math.Round(value / minPoint);
-            value = rm * minPoint;
-            return value;
+            return Math.Round(value / minPoint) * minPoint;
         }
         public static decimal Round(decimal d, decimal minPoint) // nearest
         {
