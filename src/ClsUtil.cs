@@ -111,7 +111,7 @@ namespace fenteTo
             decimal value = ClsUtil.PctOrPt(price, ratio_or_point);
             // Rounds to whole units; Math.Round on decimal uses banker's rounding, so 2.5 becomes
             // 2.
-            return Math.Round(value / minPoint) * minPoint;
+            return Round(value, minPoint);
         }
         public static decimal Round(decimal d, decimal minPoint) // nearest
         {
